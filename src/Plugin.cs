@@ -280,7 +280,7 @@ namespace ProgressionTaskBar
             string nomeBotao = escolhendo ? "Aperta a tecla" : "Escolher tecla";
             if (GUILayout.Button(nomeBotao, GUILayout.Width(140f))) escolhendo = true;
 
-            if (GUILayout.Button("Fechar", GUILayout.Width(90f))) aberto = false;
+            if (GUILayout.Button("Fechar", GUILayout.Width(90f))) { aberto = false; escolhendo = false; }
             GUILayout.EndHorizontal();
 
             // Three of eight bosses gives a bar at 0.375.

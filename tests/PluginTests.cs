@@ -141,6 +141,10 @@ public class PluginTests
         List<string> linhas = Quadro(Tecla(KeyCode.Escape));
         Assert.Contains("Button Escolher tecla", linhas);
         Linha(linhas, "Label F7 + LeftShift abre e fecha.");
+
+        Quadro(new Entrada { Clique = "Escolher tecla" });
+        Quadro(new Entrada { Clique = "Fechar" });
+        Assert.Contains("Button Escolher tecla", Quadro(Tecla(KeyCode.F7, true)));
     }
 
     [Fact]
